@@ -300,15 +300,6 @@ namespace ZenviNo
                 double B2 = (x4 - x3) * (x4 - x3) + (y4 - y3) * (y4 - y3);
                 double C2 = -((x1 - x3) * (x4 - x3) + (y1 - y3) * (y4 - y3));
 
-                //判断线段是平行的
-                if ((A1 * B2 - B1 * A2 == 0.0f) && (B1 * A2 - A1 * B2 == 0.0f))
-                {
-                    double d1 = (p1 - p3).GetDistance;
-                    double d2 = (p1 - p4).GetDistance;
-                    res = (d1 < d2) ? d1 : d2;
-                    return res;
-                }
-
                 //（1）计算最近点对在两条线段上的参数，当 0<=t<=1和0<=k<=1时，最近点对在线段之上
                 double t = (B1 * C2 - B2 * C1) / (A1 * B2 - A2 * B1);
                 double k = (A1 * C2 - A2 * C1) / (B1 * A2 - A1 * B2);
@@ -327,6 +318,7 @@ namespace ZenviNo
                     res = (p2point - p3point).GetDistance;
                 }
                 //否则最近点对中，一个为端点，另一个在线段上，取各端点到另一条线段距离的最小值
+                //平行线段的 t、k 不是有限数（除以零），也走这里
                 else
                 {
                     double ans1 = DistancePointToSegment(p1, p3, p4);
