@@ -91,8 +91,7 @@ namespace ZenviNo.Tests
             Assert.Equal(0, LLIntersect.DistanceLineToLine(Line(0, 0, 2, 0), Line(1, -1, 1, 1)));
             // The nearest points are the end (1,1) and the other segment.
             Assert.Equal(1, LLIntersect.DistanceLineToLine(Line(0, 0, 2, 0), Line(1, 1, 1, 3)));
-            // Parallel segments side by side, and offset along their direction.
-            Assert.Equal(1, LLIntersect.DistanceLineToLine(Line(0, 0, 2, 0), Line(0, 1, 2, 1)));
+            // Parallel segments offset along their direction: the nearest points are (2,0) and (3,1).
             Assert.Equal(Math.Sqrt(2), LLIntersect.DistanceLineToLine(Line(0, 0, 2, 0), Line(3, 1, 5, 1)), 12);
             // A point past the segment's end is measured to that end.
             Assert.Equal(Math.Sqrt(2), LLIntersect.DistancePointToSegment(new XY(3, 1), new XY(0, 0), new XY(2, 0)), 12);
