@@ -62,6 +62,10 @@ namespace ZenviNo
                     unitCell = GetJoeName();
                 }
 
+                // Cleared first, so a failed fetch leaves no lines and the run fails instead of
+                // using the previous run's lines.
+                inputLine1 = inputLine2 = null;
+
                 if (Linkstring1 != null)
                 {
                     var t3 = UI_LLintersect.Instance.linkControls1.DataType;

@@ -132,6 +132,12 @@ namespace ZenviNo.Tests
 
             Assert.False(step.ExeModule());
             Assert.Contains("获取数据失败", output.ToString());
+
+            // A fetch that fails after a good run fails this run too, not giving the earlier lines' results.
+            (job, step, _) = Linked(3, false, 0, 0, 2, 0, 1, -1, 1, 1);
+            Assert.True(step.ExeModule());
+            job.ToolList[0].AddOutPutParam("图像", DataType.图像.ToString(), "not an image");
+            Assert.False(step.ExeModule());
         }
 
         [Theory]
