@@ -68,8 +68,7 @@ namespace ZenviNo
 
                 if (Linkstring1 != null)
                 {
-                    var t3 = UI_LLintersect.Instance.linkControls1.DataType;
-                    sender1 = unitCell.GeOutPutParamByName(Linkstring1, t3);
+                    sender1 = unitCell.GeOutPutParamByName(Linkstring1, UI_LLintersect.Instance.linkControls1.DataType);
 
                     Image = (HObject)sender1;
                 }
@@ -79,8 +78,7 @@ namespace ZenviNo
                     // A new contour is made on every fetch so the previous run's line is not drawn
                     // again.
                     Line1 = new HXLDCont();
-                    var t1 = UI_LLintersect.Instance.linkControls2.DataType;
-                    sender2 = unitCell.GeOutPutParamByName(Linkstring2, t1);
+                    sender2 = unitCell.GeOutPutParamByName(Linkstring2, UI_LLintersect.Instance.linkControls2.DataType);
 
                     inputLine1 = (QLine)sender2;
                     Line1.GenContourPolygonXld(new HTuple(inputLine1.起点.X).TupleConcat(inputLine1.终点.X), new HTuple(inputLine1.起点.Y).TupleConcat(inputLine1.终点.Y));
@@ -88,10 +86,9 @@ namespace ZenviNo
 
                 if (Linkstring3 != null)
                 {
-                    var t2 = UI_LLintersect.Instance.linkControls3.DataType;
                     Line2 = new HXLDCont();
 
-                    sender3 = unitCell.GeOutPutParamByName(Linkstring3, t2);
+                    sender3 = unitCell.GeOutPutParamByName(Linkstring3, UI_LLintersect.Instance.linkControls3.DataType);
                     inputLine2 = (QLine)sender3;
                     Line2.GenContourPolygonXld(new HTuple(inputLine2.起点.X).TupleConcat(inputLine2.终点.X), new HTuple(inputLine2.起点.Y).TupleConcat(inputLine2.终点.Y));
                 }
@@ -195,9 +192,6 @@ namespace ZenviNo
 
                         AddOutPutParam("线线交点", DataType.轮廓XLD.ToString(), Xld);
 
-                        XY xY = new XY();
-                        xY.X = row;
-                        xY.Y = col;
                         UI_LLintersect.Instance.ResulenumX.Value = Math.Round((double)row, 5).ToString();
                         UI_LLintersect.Instance.ResulenumY.Value = Math.Round((double)col, 5).ToString();
                         // Converts radians to degrees by multiplying by 180/π, so 0.5 rad becomes
@@ -211,8 +205,7 @@ namespace ZenviNo
                         else
                             UI_LLintersect.Instance.IsOverlapping.Value = "True";
 
-                        double resultDistance = DistanceLineToLine(inputLine1, inputLine2);
-                        ResultDistance = resultDistance;
+                        ResultDistance = DistanceLineToLine(inputLine1, inputLine2);
                   
                         AddOutPutParam("线线距离", DataType.Double.ToString(), ResultDistance);
 
@@ -317,9 +310,7 @@ namespace ZenviNo
                     double X = x3 + k * (x4 - x3);
                     double Y = y3 + k * (y4 - y3);
                     //获取两点之间的距离
-                    XY p2point = new XY(x, y);
-                    XY p3point = new XY(X, Y);
-                    res = (p2point - p3point).GetDistance;
+                    res = (new XY(x, y) - new XY(X, Y)).GetDistance;
                 }
                 //否则最近点对中，一个为端点，另一个在线段上，取各端点到另一条线段距离的最小值
                 //平行线段的 t、k 不是有限数（除以零），也走这里
@@ -378,10 +369,8 @@ namespace ZenviNo
                 //计算最近点对距离
                 double dx = xc - p.X;
                 double dy = yc - p.Y;
-        
-                double k = Math.Sqrt(dx * dx + dy * dy);
-             
-                return k;
+
+                return Math.Sqrt(dx * dx + dy * dy);
             }
             catch (Exception ex)
             {
