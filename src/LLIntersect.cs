@@ -28,7 +28,7 @@ namespace ZenviNo
         /// Not serialized, so it is null after loading and is looked up again on the next Getimage
         /// call.
         /// </summary>
-        [NonSerialized] private Cthread unitCell;
+        [NonSerialized] private Cthread job;
         private HObject Image;
 
         /// <summary>
@@ -57,9 +57,9 @@ namespace ZenviNo
         {
             try
             {
-                if (unitCell == null)
+                if (job == null)
                 {
-                    unitCell = GetJoeName();
+                    job = GetJoeName();
                 }
 
                 // Cleared first, so a failed fetch leaves no lines and the run fails instead of
@@ -68,7 +68,7 @@ namespace ZenviNo
 
                 if (Linkstring1 != null)
                 {
-                    sender1 = unitCell.GeOutPutParamByName(Linkstring1, UI_LLintersect.Instance.linkControls1.DataType);
+                    sender1 = job.GeOutPutParamByName(Linkstring1, UI_LLintersect.Instance.linkControls1.DataType);
 
                     Image = (HObject)sender1;
                 }
@@ -78,7 +78,7 @@ namespace ZenviNo
                     // A new contour is made on every fetch so the previous run's line is not drawn
                     // again.
                     Line1 = new HXLDCont();
-                    sender2 = unitCell.GeOutPutParamByName(Linkstring2, UI_LLintersect.Instance.linkControls2.DataType);
+                    sender2 = job.GeOutPutParamByName(Linkstring2, UI_LLintersect.Instance.linkControls2.DataType);
 
                     inputLine1 = (QLine)sender2;
                     Line1.GenContourPolygonXld(new HTuple(inputLine1.起点.X).TupleConcat(inputLine1.终点.X), new HTuple(inputLine1.起点.Y).TupleConcat(inputLine1.终点.Y));
@@ -88,7 +88,7 @@ namespace ZenviNo
                 {
                     Line2 = new HXLDCont();
 
-                    sender3 = unitCell.GeOutPutParamByName(Linkstring3, UI_LLintersect.Instance.linkControls3.DataType);
+                    sender3 = job.GeOutPutParamByName(Linkstring3, UI_LLintersect.Instance.linkControls3.DataType);
                     inputLine2 = (QLine)sender3;
                     Line2.GenContourPolygonXld(new HTuple(inputLine2.起点.X).TupleConcat(inputLine2.终点.X), new HTuple(inputLine2.起点.Y).TupleConcat(inputLine2.终点.Y));
                 }
@@ -99,7 +99,7 @@ namespace ZenviNo
                     {
                         // Only draws the image when this tool's job is the tab currently selected
                         // in the job view.
-                        if (unitCell.jobName == Cthread.FindJobByName(UI_Job.M_instance.tbc_jobs.SelectedTab.Text).jobName)
+                        if (job.jobName == Cthread.FindJobByName(UI_Job.M_instance.tbc_jobs.SelectedTab.Text).jobName)
                         {
                             UI_LLintersect.Instance.hWindow_Final1.HobjectToHimage(Image);
                         }
@@ -154,14 +154,14 @@ namespace ZenviNo
                         if (this.ResultsList.Count > 0)
                             this.ResultsList.Clear();
 
-                        if (unitCell.ResultsDic == null)
-                            unitCell.ResultsDic = new Dictionary<string, List<CommonResult>>();
+                        if (job.ResultsDic == null)
+                            job.ResultsDic = new Dictionary<string, List<CommonResult>>();
 
-                        if (!unitCell.ResultsDic.ContainsKey(ModuleParam.ModuleName))
+                        if (!job.ResultsDic.ContainsKey(ModuleParam.ModuleName))
                         {
                               // Registers the same list object. Later Clear and Add calls on
                               // ResultsList show through the dictionary entry.
-                              unitCell.ResultsDic.Add(ModuleParam.ModuleName, this.ResultsList);
+                              job.ResultsDic.Add(ModuleParam.ModuleName, this.ResultsList);
                         }
           
                         HTuple row, col, parallel;
@@ -185,7 +185,7 @@ namespace ZenviNo
                         // started.
                         if (Runtool && showcross)
                             UI_LLintersect.Instance.hWindow_Final1.DispObj(solid_cross, "red");
-                        else if (showcross && Solution.starfrom == true)
+                        else if (showcross && Solution.starfrom)
                         {
                             GetImageWindowControl().hwc_imageWindow.DispObj(solid_cross, "red");
                         }
@@ -223,7 +223,7 @@ namespace ZenviNo
                         this.ResultsList.Add(commonResult);
                         // Reassigns the entry even when it already existed, so the key always
                         // points at this run's list.
-                        unitCell.ResultsDic[ModuleParam.ModuleName] = this.ResultsList;
+                        job.ResultsDic[ModuleParam.ModuleName] = this.ResultsList;
                   
                         if ((int)parallel == 0)
                             AddOutPutParam("平行", DataType.Bool.ToString(), false);
